@@ -17,7 +17,7 @@ namespace WubiTableTransformers
         {
             // Sorted by code so that encoders walk codes in ordinal order, which the per-letter
             // index in the binary format relies on.
-            records = new SortedDictionary<string, ISet<string>>();
+            records = new SortedDictionary<string, ISet<string>>(StringComparer.Ordinal);
         }
 
         public void AddRecord(string code, string value)
