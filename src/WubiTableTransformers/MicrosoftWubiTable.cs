@@ -119,7 +119,7 @@ namespace WubiTableTransformers
         public static byte[] LoadBinaryTableFile(string fileName)
         {
             byte[] fileData;
-            using (Stream stream = new FileStream(fileName, FileMode.Open))
+            using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 var fileLength = stream.Length;
                 fileData = new byte[fileLength];

@@ -52,6 +52,11 @@ namespace WubiTableTransformers.Tests
             var data = Encoding.ASCII.GetBytes("imscwubi\x0001\0");
             File.WriteAllBytes(fileName, data);
             Assert.Equal(data, MicrosoftWubiTable.LoadBinaryTableFile(fileName));
+            // A table that is open for reading elsewhere, or that may only be read, is still read.
+            using (File.OpenRead(fileName))
+            {
+                Assert.Equal(data, MicrosoftWubiTable.LoadBinaryTableFile(fileName));
+            }
         }
 
         [Theory]
