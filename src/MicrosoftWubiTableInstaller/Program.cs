@@ -40,7 +40,7 @@ namespace MicrosoftWubiTableInstaller
         private void ShowHelp()
         {
             Console.Error.WriteLine("Usage:");
-            Console.Error.WriteLine("  " + Environment.CommandLine + " FILE_NAME");
+            Console.Error.WriteLine("  " + Environment.GetCommandLineArgs()[0] + " FILE_NAME");
         }
 
         private void CheckFile()
@@ -122,14 +122,17 @@ namespace MicrosoftWubiTableInstaller
                 writer.WriteLine("takeown /f \"{0}\"", chsWubiPath);
                 writer.WriteLine("icacls \"{0}\" /save \"{1}\"", chsWubiPath, aclFilePath);
                 writer.WriteLine("icacls \"{0}\" /grant Administrators:(F)", chsWubiPath);
+                // The copy's result becomes the batch file's exit code.
+                writer.WriteLine("set copyResult=0");
                 // Percent signs are doubled so cmd does not expand them as variables inside the
                 // path.
-                writer.WriteLine("copy \"{0}\" \"{1}\"", fileName.Replace("%", "%%"), chsWubiPath);
+                writer.WriteLine("copy \"{0}\" \"{1}\" || set copyResult=1", fileName.Replace("%", "%%"), chsWubiPath);
                 writer.WriteLine("icacls \"{0}\" /setowner \"NT SERVICE\\TrustedInstaller\"", chsWubiPath);
                 // The restore targets the directory because the ACL saved by icacls is keyed by
                 // file name relative to it.
                 writer.WriteLine("icacls \"{0}\" /restore \"{1}\"", chsWubiDir, aclFilePath);
                 writer.WriteLine("rem pause");
+                writer.WriteLine("exit /b %copyResult%");
             }
         }
 
@@ -139,8 +142,11 @@ namespace MicrosoftWubiTableInstaller
             process.StartInfo.FileName = batchFilePath;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.Start();
-            // The batch file's exit code is not checked, so failed commands in it go unreported.
             process.WaitForExit();
+            if (process.ExitCode != 0)
+            {
+                throw new IOException("the batch file failed to copy the table");
+            }
         }
 
         private static void Main(string[] args)
