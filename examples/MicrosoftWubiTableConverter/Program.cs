@@ -17,7 +17,7 @@ namespace MicrosoftWubiTableConverter
             if (args.Length != 2)
             {
                 Console.Error.WriteLine("Usage:");
-                Console.Error.WriteLine("  " + Environment.CommandLine + " TEXT_FILE_NAME TABLE_FILE_NAME");
+                Console.Error.WriteLine("  " + Environment.GetCommandLineArgs()[0] + " TEXT_FILE_NAME TABLE_FILE_NAME");
                 return 0;
             }
             var table = new StandardTable();
