@@ -22,7 +22,7 @@ namespace WubiTableTransformers
                 // order.
                 while (currentCode < record.Key[0])
                 {
-                    currentCode += '\x0001';
+                    currentCode++;
                     indexes[currentCode - 'a'] = records.Count;
                 }
                 var indexInGroup = 0;
@@ -38,7 +38,7 @@ namespace WubiTableTransformers
             // Letters after the last code all point at the end of the records.
             while (currentCode < 'z')
             {
-                currentCode += '\x0001';
+                currentCode++;
                 indexes[currentCode - 'a'] = records.Count;
             }
             var result = new List<byte>();
@@ -67,32 +67,32 @@ namespace WubiTableTransformers
             // Layout: record length, candidate index, code length, the code as up to four UTF-16
             // chars (8 bytes), the word in UTF-16, and a two-byte zero terminator. "ab" with a
             // two-char word gives 2+2+2+8+4+2 = 20 bytes.
-            var result = new byte[(2 + 2 + 2 + 4 * 2 + value.Length * 2 + 2)];
+            var result = new byte[2 + 2 + 2 + 4 * 2 + value.Length * 2 + 2];
             if (result.Length > 65535)
             {
                 throw new FormatException();
             }
-            result[0] = unchecked((byte)((result.Length >> 0) & 0xFF));
-            result[1] = unchecked((byte)((result.Length >> 8) & 0xFF));
-            result[2] = unchecked((byte)((index >> 0) & 0xFF));
-            result[3] = unchecked((byte)((index >> 8) & 0xFF));
+            result[0] = (byte)((result.Length >> 0) & 0xFF);
+            result[1] = (byte)((result.Length >> 8) & 0xFF);
+            result[2] = (byte)((index >> 0) & 0xFF);
+            result[3] = (byte)((index >> 8) & 0xFF);
             // The code area is fixed at four chars, so longer codes cannot be stored.
             if (code.Length > 4)
             {
                 throw new FormatException();
             }
-            result[4] = unchecked((byte)((code.Length >> 0) & 0xFF));
-            result[5] = unchecked((byte)((code.Length >> 8) & 0xFF));
+            result[4] = (byte)((code.Length >> 0) & 0xFF);
+            result[5] = (byte)((code.Length >> 8) & 0xFF);
             for (var index2 = 0; index2 < code.Length; index2 += 1)
             {
                 // Only the low byte is written; the high byte stays zero, which is correct for
                 // lowercase ASCII codes.
-                result[6 + index2 * 2 + 0] = unchecked((byte)code[index2]);
+                result[6 + index2 * 2 + 0] = (byte)code[index2];
             }
             for (var index2 = 0; index2 < value.Length; index2 += 1)
             {
-                result[14 + index2 * 2 + 0] = unchecked((byte)((value[index2] >> 0) & 0xFF));
-                result[14 + index2 * 2 + 1] = unchecked((byte)((value[index2] >> 8) & 0xFF));
+                result[14 + index2 * 2 + 0] = (byte)((value[index2] >> 0) & 0xFF);
+                result[14 + index2 * 2 + 1] = (byte)((value[index2] >> 8) & 0xFF);
             }
             return result;
         }

@@ -146,18 +146,18 @@ namespace WubiTableTransformers
         protected byte[] EncodeInt32(int value)
         {
             var result = new byte[4];
-            result[0] = unchecked((byte)((value >> 0) & 0xFF));
-            result[1] = unchecked((byte)((value >> 8) & 0xFF));
-            result[2] = unchecked((byte)((value >> 16) & 0xFF));
-            result[3] = unchecked((byte)((value >> 24) & 0xFF));
+            result[0] = (byte)((value >> 0) & 0xFF);
+            result[1] = (byte)((value >> 8) & 0xFF);
+            result[2] = (byte)((value >> 16) & 0xFF);
+            result[3] = (byte)((value >> 24) & 0xFF);
             return result;
         }
 
         protected byte[] EncodeInt16(short value)
         {
             var result = new byte[2];
-            result[0] = unchecked((byte)((value >> 0) & 0xFF));
-            result[1] = unchecked((byte)((value >> 8) & 0xFF));
+            result[0] = (byte)((value >> 0) & 0xFF);
+            result[1] = (byte)((value >> 8) & 0xFF);
             return result;
         }
 
@@ -169,7 +169,7 @@ namespace WubiTableTransformers
             var result = new byte[value.Length];
             for (var index = 0; index < value.Length; index += 1)
             {
-                result[index] = unchecked((byte)value[index]);
+                result[index] = (byte)value[index];
             }
             return result;
         }
