@@ -105,8 +105,8 @@ namespace MicrosoftWubiTableInstaller
             var tempDir = Path.GetTempPath();
             var uuid = Guid.NewGuid();
             // Produces a name such as CopyChsWubiToSystem.{guid}.bat.
-            var uuidString = string.Format("{0}.{{{1}}}.{2}", name, uuid, extension);
-            return Path.Combine(tempDir, uuidString);
+            var tempFileName = string.Format("{0}.{{{1}}}.{2}", name, uuid, extension);
+            return Path.Combine(tempDir, tempFileName);
         }
 
         private void GenerateBatchFile()

@@ -12,7 +12,7 @@ namespace WubiTableTransformers
             // letter 'a' to 'z'.
             var indexes = new int[26];
             // Starts one before 'a' so the first increment lands on 'a'.
-            var currentCode = '`';
+            var currentLetter = '`';
             var records = new List<byte>();
             foreach (var record in Records)
             {
@@ -20,10 +20,10 @@ namespace WubiTableTransformers
                 // Fills in every letter up to this code's first letter, including letters with no
                 // codes, which point at the next record; this relies on codes arriving in sorted
                 // order.
-                while (currentCode < record.Key[0])
+                while (currentLetter < record.Key[0])
                 {
-                    currentCode++;
-                    indexes[currentCode - 'a'] = records.Count;
+                    currentLetter++;
+                    indexes[currentLetter - 'a'] = records.Count;
                 }
                 var indexInGroup = 0;
                 foreach (var value in record.Value)
@@ -36,10 +36,10 @@ namespace WubiTableTransformers
                 }
             }
             // Letters after the last code all point at the end of the records.
-            while (currentCode < 'z')
+            while (currentLetter < 'z')
             {
-                currentCode++;
-                indexes[currentCode - 'a'] = records.Count;
+                currentLetter++;
+                indexes[currentLetter - 'a'] = records.Count;
             }
             var result = new List<byte>();
             result.AddRange(EncodeAsciiString("imscwubi"));
@@ -83,16 +83,16 @@ namespace WubiTableTransformers
             }
             result[4] = (byte)((code.Length >> 0) & 0xFF);
             result[5] = (byte)((code.Length >> 8) & 0xFF);
-            for (var index2 = 0; index2 < code.Length; index2 += 1)
+            for (var charIndex = 0; charIndex < code.Length; charIndex += 1)
             {
                 // Only the low byte is written; the high byte stays zero, which is correct for
                 // lowercase ASCII codes.
-                result[6 + index2 * 2 + 0] = (byte)code[index2];
+                result[6 + charIndex * 2 + 0] = (byte)code[charIndex];
             }
-            for (var index2 = 0; index2 < value.Length; index2 += 1)
+            for (var charIndex = 0; charIndex < value.Length; charIndex += 1)
             {
-                result[14 + index2 * 2 + 0] = (byte)((value[index2] >> 0) & 0xFF);
-                result[14 + index2 * 2 + 1] = (byte)((value[index2] >> 8) & 0xFF);
+                result[14 + charIndex * 2 + 0] = (byte)((value[charIndex] >> 0) & 0xFF);
+                result[14 + charIndex * 2 + 1] = (byte)((value[charIndex] >> 8) & 0xFF);
             }
             return result;
         }
